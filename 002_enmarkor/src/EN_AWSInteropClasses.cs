@@ -7,7 +7,7 @@ using System.Net.Security;
 using System.Diagnostics;
 using Microsoft.Win32;
 using System.Collections.Generic;
-using enmarkor.en;
+using EN.en;
 
 namespace enmarkor
 {
