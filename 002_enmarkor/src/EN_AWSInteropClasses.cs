@@ -61,7 +61,7 @@ namespace enmarkor
 
         public enclass()
         {
-            string dirpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\WeldadexNET\\en";
+            string dirpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\MarkorNET\\en";
             
             Ustawienia _ustawienia = new Ustawienia();
             _ustawienia = ReadFromXmlFile<Ustawienia>(dirpath+"\\en.xml");
@@ -276,7 +276,7 @@ namespace enmarkor
 
                 addShipmentResponseItemType[] dodanePrzesylki = tEN.addShipment(przesylki.ToArray(), idBufor, idBuforSpec);
 
-                if (dodanePrzesylki[0].error.Length != 0)
+                if (dodanePrzesylki[0].error != null && dodanePrzesylki[0].error.Length != 0)
                 {
                     string error = "Sprawdź:\n";
                     foreach (errorType item in dodanePrzesylki[0].error)
