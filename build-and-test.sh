@@ -1,5 +1,8 @@
 #!/usr/bin/env bash
-# Buduje całe rozwiązanie (001_EN, 002_enmarkor) i uruchamia testy.
+# Buduje całe rozwiązanie (001_EN, 002_enmarkor, zastępstwa, przykład, testy) i uruchamia testy
+# przeciw zastępstwom z stubs/, które uruchamia i potem zatrzymuje.
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build ElektronicznyNadawca.slnx
+source stubs/start.sh
+dotnet test tests/enmarkor.Tests.csproj --no-build
