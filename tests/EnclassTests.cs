@@ -14,7 +14,7 @@ using Xunit;
 namespace enmarkor.Tests
 {
     /// <summary>
-    /// enclass wołany tak jak przez ERP, przeciw zastępstwom z stubs/ (uruchamia je test.sh).
+    /// enclass wołany tak jak przez ERP, przeciw zastępstwom z stubs/ (uruchamia je build-and-test.sh).
     /// </summary>
     public class EnclassTests
     {
