@@ -31,7 +31,7 @@ static class Program
     static readonly XNamespace tns = "http://e-nadawca.poczta-polska.pl";
     static readonly XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
     static readonly XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
-    const string czcionka = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+    static readonly byte[] czcionka = File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
 
     static readonly Dictionary<int, Bufor> bufory = new Dictionary<int, Bufor>();
     static readonly Dictionary<string, Przesylka> przesylki = new Dictionary<string, Przesylka>();
@@ -194,7 +194,7 @@ static class Program
         }
 
         var pdf = new PdfDocumentBuilder();
-        var font = pdf.AddTrueTypeFont(File.ReadAllBytes(czcionka));
+        var font = pdf.AddTrueTypeFont(czcionka);
         var strona = pdf.AddPage(298, 420);
         for (int i = 0; i < linie.Count; i++)
             strona.AddText(linie[i], 10, new PdfPoint(20, 390 - 16 * i), font);
