@@ -21,6 +21,7 @@ namespace enmarkor.Tests
         const string adresApi = "http://127.0.0.1:8490/websrv/en.php";
         const string rachunek = "12345678901234567890123456";
         const string drukarka = "Drukarka-Testowa";
+        const int urzadNadania = 263512; // nie pierwszy z urzedy.txt
         static readonly string katalog = Path.Combine(Path.GetTempPath(), "enmarkor-testy-" + Guid.NewGuid().ToString("N"));
         static readonly string pathPDF = katalog + "/etykiety";
 
@@ -36,7 +37,7 @@ namespace enmarkor.Tests
             string dane = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\MarkorNET\\en";
             using (var w = new StreamWriter(dane + "\\en.xml"))
                 new XmlSerializer(typeof(Ustawienia)).Serialize(w, new Ustawienia { login = "test", password = "test", path = adresApi,
-                    pathPDF = pathPDF, rachunek = rachunek, defaultoperator = "EN-Komarno", drukarka = drukarka, urzadNadania = 259612 });
+                    pathPDF = pathPDF, rachunek = rachunek, defaultoperator = "EN-Komarno", drukarka = drukarka, urzadNadania = urzadNadania });
         }
 
         static Odbiorca Odbiorca(string kodpocztowy = "33-300", string kraj = "Polska") => new Odbiorca
@@ -68,6 +69,15 @@ namespace enmarkor.Tests
             string etykieta = WydrukowanaEtykieta("FS/1/2026");
             Assert.Contains("paczkaPocztowaType", etykieta);
             Assert.Contains("Jan Kowalski Długa 5/2 33300 Nowy Sącz", etykieta);
+
+            // bez daty nadania: dzisiaj
+            new enclass().wyslijPaczke(Odbiorca(), "FS/9/2026");
+            Assert.Contains("paczkaPocztowaType", WydrukowanaEtykieta("FS/9/2026"));
+
+            // odrzucona przez usługę: błąd z jej opisem, bez etykiety
+            var blad = Assert.Throws<Exception>(() => new enclass().wyslijPaczke(Odbiorca(kodpocztowy: "33-30"), "FS/10/2026", "2026-12-11"));
+            Assert.Equal("Sprawdź:\n##Niepoprawny kod pocztowy", blad.Message);
+            Assert.False(File.Exists(Etykieta("FS/10/2026")));
         }
 
         [Fact]
@@ -129,6 +139,7 @@ namespace enmarkor.Tests
             var bufory = en.getEnvelopeBuforList(out bledy).Where(b => b.opis.EndsWith("\\" + operatorEN)).ToList();
 
             Assert.Equal(new[] { new DateTime(2026, 12, 14), new DateTime(2026, 12, 15) }, bufory.Select(b => b.dataNadania.Date).OrderBy(d => d));
+            Assert.All(bufory, b => Assert.Equal(urzadNadania, b.urzadNadania));
         }
     }
 }

@@ -58,6 +58,7 @@ namespace enmarkor
         private string rachunek;
         private string defaultoperator;
         private string drukarka;
+        private int urzadNadania;
 
         public enclass()
         {
@@ -72,6 +73,7 @@ namespace enmarkor
             rachunek = _ustawienia.rachunek;
             defaultoperator = _ustawienia.defaultoperator;
             drukarka = _ustawienia.drukarka;
+            urzadNadania = _ustawienia.urzadNadania;
 
             tEN = new ElektronicznyNadawca();
 
@@ -108,7 +110,7 @@ namespace enmarkor
         {
             errorType[] errinfo;
 
-            DateTime dataKonwertowanaNaDateTime = Convert.ToDateTime(datanadania);
+            DateTime dataKonwertowanaNaDateTime = string.IsNullOrEmpty(datanadania) ? DateTime.Today : Convert.ToDateTime(datanadania);
 
             if (defaultoperator == "") { defaultoperator = this.defaultoperator; }
 
@@ -134,11 +136,10 @@ namespace enmarkor
             //jezeli nie ma buforow z dana data i defaultoperatorem to utworz nowy
             if (!idBuforSpec)
             {
-                urzadNadaniaFullType[] urzedyNadania = tEN.getUrzedyNadania();
                 buforType[] bufory = new buforType[1];
                 bufory[0] = new buforType();
                 bufory[0].opis = dataKonwertowanaNaDateTime.ToShortDateString() + "\\" + defaultoperator;
-                bufory[0].urzadNadania = urzedyNadania[0].urzadNadania;
+                bufory[0].urzadNadania = urzadNadania;
                 bufory[0].urzadNadaniaSpecified = true;
                 bufory[0].dataNadania = dataKonwertowanaNaDateTime.AddHours(1);
                 bufory[0].dataNadaniaSpecified = true;
@@ -184,6 +185,10 @@ namespace enmarkor
                 System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
                 Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
             }
+            else
+            {
+                throw new Exception("Sprawdź:\n##" + string.Join("##", Array.ConvertAll(dodanePrzesylki[0].error, item => item.errorDesc)));
+            }
 
         }
 
@@ -206,7 +211,7 @@ namespace enmarkor
         {
             errorType[] errinfo;
 
-            DateTime dataKonwertowanaNaDateTime = Convert.ToDateTime(datanadania);
+            DateTime dataKonwertowanaNaDateTime = string.IsNullOrEmpty(datanadania) ? DateTime.Today : Convert.ToDateTime(datanadania);
 
             if (defaultoperator == "") { defaultoperator = this.defaultoperator; }
 
@@ -232,11 +237,10 @@ namespace enmarkor
             //jezeli nie ma buforow z dana data i defaultoperatorem to utworz nowy
             if (!idBuforSpec)
             {
-                urzadNadaniaFullType[] urzedyNadania = tEN.getUrzedyNadania();
                 buforType[] bufory = new buforType[1];
                 bufory[0] = new buforType();
                 bufory[0].opis = dataKonwertowanaNaDateTime.ToShortDateString() + "\\" + defaultoperator;
-                bufory[0].urzadNadania = urzedyNadania[0].urzadNadania;
+                bufory[0].urzadNadania = urzadNadania;
                 bufory[0].urzadNadaniaSpecified = true;
                 bufory[0].dataNadania = dataKonwertowanaNaDateTime.AddHours(1);
                 bufory[0].dataNadaniaSpecified = true;
@@ -313,7 +317,7 @@ namespace enmarkor
         {
             errorType[] errinfo;
 
-            DateTime dataKonwertowanaNaDateTime = Convert.ToDateTime(datanadania);
+            DateTime dataKonwertowanaNaDateTime = string.IsNullOrEmpty(datanadania) ? DateTime.Today : Convert.ToDateTime(datanadania);
 
             if (defaultoperator == "") { defaultoperator = this.defaultoperator; }
 
@@ -338,11 +342,10 @@ namespace enmarkor
             //jezeli nie ma buforow z dana data i defaultoperatorem to utworz nowy
             if (!idBuforSpec)
             {
-                urzadNadaniaFullType[] urzedyNadania = tEN.getUrzedyNadania();
                 buforType[] bufory = new buforType[1];
                 bufory[0] = new buforType();
                 bufory[0].opis = dataKonwertowanaNaDateTime.ToShortDateString() + "\\" + defaultoperator;
-                bufory[0].urzadNadania = urzedyNadania[0].urzadNadania;
+                bufory[0].urzadNadania = urzadNadania;
                 bufory[0].urzadNadaniaSpecified = true;
                 bufory[0].dataNadania = dataKonwertowanaNaDateTime.AddHours(1);
                 bufory[0].dataNadaniaSpecified = true;
@@ -387,6 +390,10 @@ namespace enmarkor
                 System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
                 Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
             }
+            else
+            {
+                throw new Exception("Sprawdź:\n##" + string.Join("##", Array.ConvertAll(dodanePrzesylki[0].error, item => item.errorDesc)));
+            }
         }
 
         [ComVisible(true)]
@@ -395,7 +402,7 @@ namespace enmarkor
         {
             errorType[] errinfo;
 
-            DateTime dataKonwertowanaNaDateTime = Convert.ToDateTime(datanadania);
+            DateTime dataKonwertowanaNaDateTime = string.IsNullOrEmpty(datanadania) ? DateTime.Today : Convert.ToDateTime(datanadania);
 
             if (defaultoperator == "") { defaultoperator = this.defaultoperator; }
 
@@ -421,11 +428,10 @@ namespace enmarkor
             //jezeli nie ma buforow z dana data i defaultoperatorem to utworz nowy
             if (!idBuforSpec)
             {
-                urzadNadaniaFullType[] urzedyNadania = tEN.getUrzedyNadania();
                 buforType[] bufory = new buforType[1];
                 bufory[0] = new buforType();
                 bufory[0].opis = dataKonwertowanaNaDateTime.ToShortDateString() + "\\" + defaultoperator;
-                bufory[0].urzadNadania = urzedyNadania[0].urzadNadania;
+                bufory[0].urzadNadania = urzadNadania;
                 bufory[0].urzadNadaniaSpecified = true;
                 bufory[0].dataNadania = dataKonwertowanaNaDateTime.AddHours(1);
                 bufory[0].dataNadaniaSpecified = true;
@@ -503,6 +509,10 @@ namespace enmarkor
                 
                 System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
                 Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
+            }
+            else
+            {
+                throw new Exception("Sprawdź:\n##" + string.Join("##", Array.ConvertAll(dodanePrzesylki[0].error, item => item.errorDesc)));
             }
 
         }
