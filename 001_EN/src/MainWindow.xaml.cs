@@ -113,11 +113,11 @@ namespace EN
             {
                 etykietka = en.getAddresLabelByGuid(a2, this.idBufor, this.idBuforSpec, out bladEtykietki);
 
-                System.IO.File.WriteAllBytes(@"C:\Users\uzytkownik\Documents\"+ a + ".pdf", etykietka[0].pdfContent);
+                System.IO.File.WriteAllBytes(pathPDF.Text + @"\" + a + ".pdf", etykietka[0].pdfContent);
 
                 this.infobox.Text = "Dodano paczkę do bufora " + a;
 
-                Print(@"C:\Users\uzytkownik\Documents\" + a + ".pdf", printDoc.PrinterSettings.PrinterName);
+                Print(pathPDF.Text + @"\" + a + ".pdf", printDoc.PrinterSettings.PrinterName);
             }
             else
                 this.infobox.Text = "Wystąpił błąd: " + rozmowaZAPI[0].error[0].errorDesc.ToString();
@@ -133,13 +133,6 @@ namespace EN
         {
             EN.en.ElektronicznyNadawca en = new ElektronicznyNadawca();
 
-            System.Net.NetworkCredential nc = new NetworkCredential();
-            nc.UserName = this.userName;
-            nc.Password = this.password;
-            CredentialCache cc = new CredentialCache();
-            cc.Add(new Uri(urlApi), "Basic", nc);
-            en.Credentials = cc;
-
             EN.en.errorType[] errorList;
             int id;
             bool idSpecified;
@@ -149,6 +142,13 @@ namespace EN
 
             try
             {
+                System.Net.NetworkCredential nc = new NetworkCredential();
+                nc.UserName = this.userName;
+                nc.Password = this.password;
+                CredentialCache cc = new CredentialCache();
+                cc.Add(new Uri(urlApi), "Basic", nc);
+                en.Credentials = cc;
+
                 EN.en.buforType[] listaBuforow = en.getEnvelopeBuforList(out errorList);
                 DateTime dataTestu = DateTime.Now;
                 if (listaBuforow != null)
@@ -226,7 +226,7 @@ namespace EN
             ust.drukarka = printDoc.PrinterSettings.PrinterName.ToString();
 
             ComboBoxItem cbi = (ComboBoxItem)urzedyBox.SelectedItem;
-            ust.urzadNadania = (int)cbi.Tag;
+            ust.urzadNadania = cbi != null ? (int)cbi.Tag : this.urzadNadania;
 
 
 
@@ -235,6 +235,12 @@ namespace EN
             System.IO.Directory.CreateDirectory(documentsPath);
 
             WriteToXmlFile(documentsPath + "\\en.xml", ust);
+            this.userName = ust.login;
+            this.password = ust.password;
+            this.urlApi = ust.path;
+            this.urzadNadania = ust.urzadNadania;
+            this.defaultoperator = ust.defaultoperator;
+            this.drukarka = ust.drukarka;
 
             infobox.Text = "Zapisano ustawienia";
         }
@@ -243,16 +249,15 @@ namespace EN
         {
             EN.en.ElektronicznyNadawca en = new ElektronicznyNadawca();
             
-            System.Net.NetworkCredential nc = new NetworkCredential();
-            nc.UserName = loginInput.Text;
-            nc.Password = passwordInput.Password;
-            CredentialCache cc = new CredentialCache();
-            cc.Add(new Uri(pathInput.Text), "Basic", nc);
-            en.Credentials = cc;
-
-            
             try
             {
+                System.Net.NetworkCredential nc = new NetworkCredential();
+                nc.UserName = loginInput.Text;
+                nc.Password = passwordInput.Password;
+                CredentialCache cc = new CredentialCache();
+                cc.Add(new Uri(pathInput.Text), "Basic", nc);
+                en.Credentials = cc;
+
                 var q = en.getUrzedyNadania();
 
                 foreach (EN.en.urzadNadaniaFullType qw in q)
@@ -280,6 +285,11 @@ namespace EN
 
             String documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\MarkorNET\en";
 
+            if (!File.Exists(documentsPath + "\\en.xml"))
+            {
+                infobox.Text = "Brak zapisanych ustawień";
+                return;
+            }
             Ustawienia ust = new Ustawienia();
             ust = ReadFromXmlFile<Ustawienia>(documentsPath+"\\en.xml");
 
@@ -368,6 +378,7 @@ namespace EN
         private int idBufor;
         private Boolean idBuforSpec;
         private String userName, password, urlApi, pathPDF, rachunek, defaultoperator;
+        private int urzadNadania;
         private EN.en.ElektronicznyNadawca tEN;
         
 
@@ -386,6 +397,7 @@ namespace EN
             this.pathPDF = ust.pathPDF;
             this.rachunek = ust.rachunek;
             this.defaultoperator = ust.defaultoperator;
+            this.urzadNadania = ust.urzadNadania;
 
             this.tEN = new EN.en.ElektronicznyNadawca();
 
@@ -410,6 +422,7 @@ namespace EN
             if (defaultoperator == "")
                 defaultoperator = this.defaultoperator;
 
+            this.idBuforSpec = false;
             EN.en.buforType[] listaBuforow = tEN.getEnvelopeBuforList(out errorList);
 
             if (listaBuforow != null)
@@ -429,12 +442,11 @@ namespace EN
             
             if(!this.idBuforSpec)
             {
-                EN.en.urzadNadaniaFullType[] urzedy = tEN.getUrzedyNadania();
                 EN.en.buforType[] nowyBufor = new buforType[1];
                 nowyBufor[0] = new buforType();
 
                 nowyBufor[0].opis = date1.ToShortDateString() + @"\" + defaultoperator;
-                nowyBufor[0].urzadNadania = urzedy[0].urzadNadania;
+                nowyBufor[0].urzadNadania = this.urzadNadania;
                 nowyBufor[0].urzadNadaniaSpecified = true;
                 nowyBufor[0].dataNadania = date1.AddHours(+1);
                 nowyBufor[0].dataNadaniaSpecified = true;
@@ -499,6 +511,8 @@ namespace EN
                 etykietka = tEN.getAddresLabelByGuid(a2, this.idBufor, this.idBuforSpec, out errorList);
                 System.IO.File.WriteAllBytes(this.pathPDF +@"\" + numerNadania + ".pdf" , etykietka[0].pdfContent);
             }
+            else
+                throw new Exception("Sprawdź:\n##" + String.Join("##", Array.ConvertAll(rozmowaZAPI[0].error, item => item.errorDesc)));
             
 
         }
