@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Buduje całe rozwiązanie (001_EN, 002_enmarkor, zastępstwa, przykład, testy) i uruchamia testy
+# Buduje całe rozwiązanie (EN, enmarkor, zastępstwa, przykład, testy) i uruchamia testy
 # przeciw zastępstwom z stubs/, które uruchamia i potem zatrzymuje.
 set -euo pipefail
 cd "$(dirname "$0")"

@@ -1,6 +1,6 @@
 // Zastępstwo (stand-in) usługi e-Nadawca Poczty Polskiej: nie jest to prawdziwa usługa.
 // Mały serwer SOAP 1.1 pod http://127.0.0.1:<port>/websrv/en.php z tymi operacjami, nazwami i kształtami,
-// których używają 001_EN i 002_enmarkor (shared/ENADAWCA-API.md). Stan trzymany w pamięci.
+// których używają EN i enmarkor (shared/ENADAWCA-API.md). Stan trzymany w pamięci.
 // Uruchomienie: dotnet run --project stubs/enadawca -- [port=8490] [login=test] [haslo=test]
 using System;
 using System.Collections.Generic;
