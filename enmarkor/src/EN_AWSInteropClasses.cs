@@ -64,8 +64,7 @@ namespace enmarkor
         {
             string dirpath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\MarkorNET\\en";
             
-            Ustawienia _ustawienia = new Ustawienia();
-            _ustawienia = ReadFromXmlFile<Ustawienia>(dirpath+"\\en.xml");
+            Ustawienia _ustawienia = ReadFromXmlFile<Ustawienia>(dirpath+"\\en.xml");
             userName = _ustawienia.login;
             password = _ustawienia.password;
             urlApi = _ustawienia.path;
@@ -119,14 +118,14 @@ namespace enmarkor
             buforType[] bufor = tEN.getEnvelopeBuforList(out errinfo);
             if (bufor != null)
             {
-                foreach (buforType b1 in bufor)
+                foreach (buforType buf in bufor)
                 {
-                    if (b1.opis.EndsWith("\\" + defaultoperator))
+                    if (buf.opis.EndsWith("\\" + defaultoperator))
                     {
-                        if (b1.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
+                        if (buf.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
                         {
 
-                            idBufor = b1.idBufor;
+                            idBufor = buf.idBufor;
                             idBuforSpec = true;
                         }
                     }
@@ -158,7 +157,7 @@ namespace enmarkor
             o.adres.numerDomu = odbiorca.nrdomu;
             o.adres.numerLokalu = odbiorca.nrlokalu;
             o.adres.miejscowosc = odbiorca.miasto;
-            o.adres.kodPocztowy = odbiorca.kodpocztowy.Replace("-", string.Empty); ;
+            o.adres.kodPocztowy = odbiorca.kodpocztowy.Replace("-", string.Empty);
             o.adres.telefon = odbiorca.telefon;
             if (kategoria) { o.kategoria = kategoriaType.PRIORYTETOWA; }
             else { o.kategoria = kategoriaType.EKONOMICZNA; }
@@ -172,18 +171,18 @@ namespace enmarkor
 
             addShipmentResponseItemType[] dodanePrzesylki = tEN.addShipment(przesylki.ToArray(), idBufor, idBuforSpec);
 
-            string numerNadaniaa = dodanePrzesylki[0].numerNadania;
+            string numerNadania = dodanePrzesylki[0].numerNadania;
 
-            addressLabelContent[] addresLabelContent = new addressLabelContent[1];
+            addressLabelContent[] addresLabelContent;
 
             string[] guidArray = new string[1]; guidArray[0] = dodanePrzesylki[0].guid;
-            if (numerNadaniaa!=null)
+            if (numerNadania!=null)
             {
-                numerNadaniaa = numerDokumentu.Replace('/', '_');
+                numerNadania = numerDokumentu.Replace('/', '_');
                 addresLabelContent = tEN.getAddresLabelByGuid(guidArray, idBufor, idBuforSpec, out errinfo);
 
-                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
-                Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
+                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadania + ".pdf", addresLabelContent[0].pdfContent);
+                Print(pathPDF + "\\" + numerNadania + ".pdf", drukarka);
             }
             else
             {
@@ -221,14 +220,14 @@ namespace enmarkor
 
             if (bufor != null)
             {
-                foreach (buforType b1 in bufor)
+                foreach (buforType buf in bufor)
                 {
-                    if (b1.opis.EndsWith("\\"+defaultoperator))
+                    if (buf.opis.EndsWith("\\"+defaultoperator))
                     {
-                        if (b1.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
+                        if (buf.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
                         {
 
-                            idBufor = b1.idBufor;
+                            idBufor = buf.idBufor;
                             idBuforSpec = true;
                         }
                     }
@@ -290,18 +289,18 @@ namespace enmarkor
                     return error;
                 }
                 
-                string numerNadaniaa = dodanePrzesylki[0].numerNadania;
+                string numerNadania = dodanePrzesylki[0].numerNadania;
 
-                addressLabelContent[] addresLabelContent = new addressLabelContent[1];
+                addressLabelContent[] addresLabelContent;
 
                 string[] guidArray = new string[1]; guidArray[0] = dodanePrzesylki[0].guid;
-                if (numerNadaniaa != null)
+                if (numerNadania != null)
                 {
-                    numerNadaniaa = numerDokumentu.Replace('/', '_');
+                    numerNadania = numerDokumentu.Replace('/', '_');
                     addresLabelContent = tEN.getAddresLabelByGuid(guidArray, idBufor, idBuforSpec, out errinfo);
 
-                    System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
-                    Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
+                    System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadania + ".pdf", addresLabelContent[0].pdfContent);
+                    Print(pathPDF + "\\" + numerNadania + ".pdf", drukarka);
                 }
             }
             catch (Exception ex)
@@ -326,14 +325,14 @@ namespace enmarkor
             buforType[] bufor = tEN.getEnvelopeBuforList(out errinfo);
             if (bufor != null)
             {
-                foreach (buforType b1 in bufor)
+                foreach (buforType buf in bufor)
                 {
-                    if (b1.opis.EndsWith("\\"+defaultoperator))
+                    if (buf.opis.EndsWith("\\"+defaultoperator))
                     {
-                        if (b1.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
+                        if (buf.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
                         {
 
-                            idBufor = b1.idBufor;
+                            idBufor = buf.idBufor;
                             idBuforSpec = true;
                         }
                     }
@@ -377,18 +376,18 @@ namespace enmarkor
 
             addShipmentResponseItemType[] dodanePrzesylki = tEN.addShipment(przesylki.ToArray(),idBufor, idBuforSpec);
 
-            string numerNadaniaa = dodanePrzesylki[0].numerNadania;
+            string numerNadania = dodanePrzesylki[0].numerNadania;
 
-            addressLabelContent[] addresLabelContent = new addressLabelContent[1];
+            addressLabelContent[] addresLabelContent;
 
             string[] guidArray = new string[1]; guidArray[0] = dodanePrzesylki[0].guid;
-            if (numerNadaniaa != null)
+            if (numerNadania != null)
             {
-                numerNadaniaa = numerDokumentu.Replace('/', '_');
+                numerNadania = numerDokumentu.Replace('/', '_');
                 addresLabelContent = tEN.getAddresLabelByGuid(guidArray, idBufor, idBuforSpec, out errinfo);
 
-                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
-                Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
+                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadania + ".pdf", addresLabelContent[0].pdfContent);
+                Print(pathPDF + "\\" + numerNadania + ".pdf", drukarka);
             }
             else
             {
@@ -412,14 +411,14 @@ namespace enmarkor
 
             if (bufor != null)
             {
-                foreach (buforType b1 in bufor)
+                foreach (buforType buf in bufor)
                 {
-                    if (b1.opis.EndsWith("\\" + defaultoperator))
+                    if (buf.opis.EndsWith("\\" + defaultoperator))
                     {
-                        if (b1.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
+                        if (buf.dataNadania.Date == dataKonwertowanaNaDateTime.Date)
                         {
 
-                            idBufor = b1.idBufor;
+                            idBufor = buf.idBufor;
                             idBuforSpec = true;
                         }
                     }
@@ -497,18 +496,18 @@ namespace enmarkor
 
             addShipmentResponseItemType[] dodanePrzesylki = tEN.addShipment(przesylki.ToArray(), idBufor, idBuforSpec);
 
-            string numerNadaniaa = dodanePrzesylki[0].numerNadania;
+            string numerNadania = dodanePrzesylki[0].numerNadania;
 
-            addressLabelContent[] addresLabelContent = new addressLabelContent[1];
+            addressLabelContent[] addresLabelContent;
 
             string[] guidArray = new string[1]; guidArray[0] = dodanePrzesylki[0].guid;
-            if (numerNadaniaa != null)
+            if (numerNadania != null)
             {
-                numerNadaniaa = numerDokumentu.Replace('/', '_');
+                numerNadania = numerDokumentu.Replace('/', '_');
                 addresLabelContent = tEN.getAddresLabelByGuid(guidArray, idBufor, idBuforSpec, out errinfo);
                 
-                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadaniaa + ".pdf", addresLabelContent[0].pdfContent);
-                Print(pathPDF + "\\" + numerNadaniaa + ".pdf", drukarka);
+                System.IO.File.WriteAllBytes(pathPDF + "\\" + numerNadania + ".pdf", addresLabelContent[0].pdfContent);
+                Print(pathPDF + "\\" + numerNadania + ".pdf", drukarka);
             }
             else
             {
