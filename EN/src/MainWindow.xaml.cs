@@ -34,7 +34,7 @@ namespace EN
         {
             InitializeComponent();
 
-            Ustawienia ust = new Ustawienia();
+            Ustawienia ust;
             idBufor = 0;
             idBuforSpec = false;
             
@@ -77,7 +77,6 @@ namespace EN
             en.Credentials = cc;
 
             List<EN.en.przesylkaType> listaPrzesylek = new List<EN.en.przesylkaType>();
-            String a = "";
 
             EN.en.paczkaPocztowaType wysylkaTest = new paczkaPocztowaType();
             wysylkaTest.masa = 20000; //w gramach
@@ -101,26 +100,26 @@ namespace EN
 
             EN.en.addShipmentResponseItemType[] rozmowaZAPI = en.addShipment(listaPrzesylek.ToArray(), this.idBufor, this.idBuforSpec);
 
-            a = rozmowaZAPI[0].numerNadania;
+            String numerNadania = rozmowaZAPI[0].numerNadania;
 
-            EN.en.addressLabelContent[] etykietka = new addressLabelContent[1];
+            EN.en.addressLabelContent[] etykietka;
             EN.en.errorType[] bladEtykietki;
 
-            String[] a2 = new String[1];
-            a2[0] = rozmowaZAPI[0].guid;
+            String[] guidArray = new String[1];
+            guidArray[0] = rozmowaZAPI[0].guid;
 
-            if (a != null)
+            if (numerNadania != null)
             {
-                etykietka = en.getAddresLabelByGuid(a2, this.idBufor, this.idBuforSpec, out bladEtykietki);
+                etykietka = en.getAddresLabelByGuid(guidArray, this.idBufor, this.idBuforSpec, out bladEtykietki);
 
-                System.IO.File.WriteAllBytes(pathPDF.Text + @"\" + a + ".pdf", etykietka[0].pdfContent);
+                System.IO.File.WriteAllBytes(pathPDF.Text + @"\" + numerNadania + ".pdf", etykietka[0].pdfContent);
 
-                this.infobox.Text = "Dodano paczkę do bufora " + a;
+                this.infobox.Text = "Dodano paczkę do bufora " + numerNadania;
 
-                Print(pathPDF.Text + @"\" + a + ".pdf", printDoc.PrinterSettings.PrinterName);
+                Print(pathPDF.Text + @"\" + numerNadania + ".pdf", printDoc.PrinterSettings.PrinterName);
             }
             else
-                this.infobox.Text = "Wystąpił błąd: " + rozmowaZAPI[0].error[0].errorDesc.ToString();
+                this.infobox.Text = "Wystąpił błąd: " + rozmowaZAPI[0].error[0].errorDesc;
 
         }
 
@@ -223,7 +222,7 @@ namespace EN
             ust.pathPDF = pathPDF.Text.Replace(@"\", @"\\");
             ust.rachunek = rachunekBox.Text.Replace(" ", String.Empty);
             ust.defaultoperator = operatorBox.Text;
-            ust.drukarka = printDoc.PrinterSettings.PrinterName.ToString();
+            ust.drukarka = printDoc.PrinterSettings.PrinterName;
 
             ComboBoxItem cbi = (ComboBoxItem)urzedyBox.SelectedItem;
             ust.urzadNadania = cbi != null ? (int)cbi.Tag : this.urzadNadania;
@@ -258,13 +257,13 @@ namespace EN
                 cc.Add(new Uri(pathInput.Text), "Basic", nc);
                 en.Credentials = cc;
 
-                var q = en.getUrzedyNadania();
+                var urzedy = en.getUrzedyNadania();
 
-                foreach (EN.en.urzadNadaniaFullType qw in q)
+                foreach (EN.en.urzadNadaniaFullType urzad in urzedy)
                 {
                     ComboBoxItem cbi = new ComboBoxItem();
-                    cbi.Content = qw.opis;
-                    cbi.Tag = qw.urzadNadania;
+                    cbi.Content = urzad.opis;
+                    cbi.Tag = urzad.urzadNadania;
                     urzedyBox.Items.Add(cbi);
                 }
                            
@@ -290,8 +289,7 @@ namespace EN
                 infobox.Text = "Brak zapisanych ustawień";
                 return;
             }
-            Ustawienia ust = new Ustawienia();
-            ust = ReadFromXmlFile<Ustawienia>(documentsPath+"\\en.xml");
+            Ustawienia ust = ReadFromXmlFile<Ustawienia>(documentsPath+"\\en.xml");
 
 
             this.loginInput.Text = ust.login;
@@ -388,8 +386,7 @@ namespace EN
             
             String documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + @"\MarkorNET\en";
 
-            Ustawienia ust = new Ustawienia();
-            ust = MainWindow.ReadFromXmlFile<Ustawienia>(documentsPath + "\\en.xml");
+            Ustawienia ust = MainWindow.ReadFromXmlFile<Ustawienia>(documentsPath + "\\en.xml");
 
             this.userName = ust.login;
             this.password = ust.password;
@@ -448,7 +445,7 @@ namespace EN
                 nowyBufor[0].opis = date1.ToShortDateString() + @"\" + defaultoperator;
                 nowyBufor[0].urzadNadania = this.urzadNadania;
                 nowyBufor[0].urzadNadaniaSpecified = true;
-                nowyBufor[0].dataNadania = date1.AddHours(+1);
+                nowyBufor[0].dataNadania = date1.AddHours(1);
                 nowyBufor[0].dataNadaniaSpecified = true;
 
                 nowyBufor = tEN.createEnvelopeBufor(nowyBufor, out errorList);
@@ -499,16 +496,16 @@ namespace EN
 
             String numerNadania = rozmowaZAPI[0].numerNadania;
 
-            EN.en.addressLabelContent[] etykietka = new addressLabelContent[1];
+            EN.en.addressLabelContent[] etykietka;
             
 
-            String[] a2 = new String[1];
-            a2[0] = rozmowaZAPI[0].guid;
+            String[] guidArray = new String[1];
+            guidArray[0] = rozmowaZAPI[0].guid;
 
             if (numerNadania != null)
             {
                 numerNadania = numerDokumentu.Replace('/', '_');
-                etykietka = tEN.getAddresLabelByGuid(a2, this.idBufor, this.idBuforSpec, out errorList);
+                etykietka = tEN.getAddresLabelByGuid(guidArray, this.idBufor, this.idBuforSpec, out errorList);
                 System.IO.File.WriteAllBytes(this.pathPDF +@"\" + numerNadania + ".pdf" , etykietka[0].pdfContent);
             }
             else
