@@ -44,12 +44,7 @@ namespace EN
             if (File.Exists(documentsPath))
             {
                 ust = ReadFromXmlFile<Ustawienia>(documentsPath);
-                this.userName = ust.login;
-                this.password = ust.password;
-                this.urlApi = ust.path;
-                this.urzadNadania = ust.urzadNadania;
-                this.defaultoperator = ust.defaultoperator;
-                this.drukarka = ust.drukarka;
+                UzyjUstawien(ust);
 
                 //ustawienia
                 this.loginInput.Text = ust.login;
@@ -63,6 +58,19 @@ namespace EN
             printDoc = new System.Drawing.Printing.PrintDocument();
             PopulateInstalledPrintersCombo();
 
+        }
+
+        /// <summary>
+        /// Ustawienia w użyciu: z en.xml przy starcie i po zapisie
+        /// </summary>
+        private void UzyjUstawien(Ustawienia ust)
+        {
+            this.userName = ust.login;
+            this.password = ust.password;
+            this.urlApi = ust.path;
+            this.urzadNadania = ust.urzadNadania;
+            this.defaultoperator = ust.defaultoperator;
+            this.drukarka = ust.drukarka;
         }
 
         private void prepare_Click(object sender, RoutedEventArgs e)
@@ -234,12 +242,7 @@ namespace EN
             System.IO.Directory.CreateDirectory(documentsPath);
 
             WriteToXmlFile(documentsPath + "\\en.xml", ust);
-            this.userName = ust.login;
-            this.password = ust.password;
-            this.urlApi = ust.path;
-            this.urzadNadania = ust.urzadNadania;
-            this.defaultoperator = ust.defaultoperator;
-            this.drukarka = ust.drukarka;
+            UzyjUstawien(ust);
 
             infobox.Text = "Zapisano ustawienia";
         }
